@@ -1008,8 +1008,8 @@ namespace x2xbook
         private string getRootPath()
         {
             string path =Application.ExecutablePath ;
-            // Directory of the executable, without a trailing backslash; callers add "\\name".
-            path = path.Substring( 0 , path.LastIndexOf('\\') );
+            // Directory of the executable, without a trailing separator; callers add "\\name".
+            path = path.Substring( 0 , path.LastIndexOf(Path.DirectorySeparatorChar) );
             return path;
         }
         private void btnBroserDest_Click(object sender, System.EventArgs e)
