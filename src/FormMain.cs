@@ -1193,9 +1193,9 @@ namespace x2xbook
                 int selfHandle = ptrSelf.ToInt32();
                 string path = this.getRootPath() + @"\MyBase2Html.exe";
                 cmdwnd.AddLog( path );
-                // Arguments are joined with single spaces and no quotes, so a source or temp path
-                // containing spaces reaches the helper split into several tokens.
-                string arguments =  "/src=" + this.tbNyfPath.Text + " /temp=" + this.tbTempDir.Text + " /word=" + (this.chkWord.Checked ? "1":"0") + " /msgwnd=" + selfHandle.ToString();
+                // The source and temp paths are quoted, so a space does not split them and Mono
+                // does not read a backslash in them as an escape.
+                string arguments =  "/src=\"" + this.tbNyfPath.Text + "\" /temp=\"" + this.tbTempDir.Text + "\" /word=" + (this.chkWord.Checked ? "1":"0") + " /msgwnd=" + selfHandle.ToString();
                 cmdwnd.AddLog( arguments );
                 // The timer is enabled before Start, but ticks only run on this UI thread after
                 // the handler returns, so p has already started by the first HasExited check.

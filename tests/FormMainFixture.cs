@@ -32,9 +32,10 @@ namespace x2xbook.Tests
             Directory.Delete(dir, true);
         }
 
-        protected T Get<T>(string name)
+        protected T Get<T>(string name, Form owner = null)
         {
-            return (T)typeof(FormMain).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+            owner = owner ?? form;
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
 
         protected object Call(string name, params object[] args)
