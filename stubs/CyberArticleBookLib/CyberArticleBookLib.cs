@@ -98,7 +98,7 @@ namespace CyberArticleBookLib
                     element.SetAttribute("DateCreated", child.DateCreated.ToString("yyyy-MM-dd HH:mm:ss"));
                     element.SetAttribute("DateModified", child.DateModified.ToString("yyyy-MM-dd HH:mm:ss"));
                     element.SetAttribute("DateAccessed", child.DateAccessed.ToString("yyyy-MM-dd HH:mm:ss"));
-                    using (StreamWriter writer = new StreamWriter(zip.CreateEntry(dir + "page.html").Open(), Encoding.UTF8))
+                    using (StreamWriter writer = new StreamWriter(zip.CreateEntry(dir + "page.html").Open(), new UTF8Encoding(false)))
                     {
                         writer.Write(child.Html);
                     }
