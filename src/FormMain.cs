@@ -867,11 +867,9 @@ namespace x2xbook
             {
                 if (node.Checked)
                 {
-                    if (node.GetNodeCount(true) > 0)
-                    {
-                        n++; 
-                    }
-                    n +=CountCheckedChildren(node);
+                    // Every checked folder and page is imported, nested folders too.
+                    n++;
+                    n +=CountAllNodes(node.Nodes);
                 }
             }
             return n ;
