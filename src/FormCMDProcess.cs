@@ -46,9 +46,9 @@ namespace x2xbook
             // 
             this.ClientSize = new System.Drawing.Size(480, 260);
             this.ControlBox = false;
+            this.MaximizeBox = false;
             this.Controls.Add(this.lbLogs);
             this.Controls.Add(this.btnClose);
-            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Name = "FormCMDProcess";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Export";
