@@ -49,26 +49,26 @@ namespace MyBase2Html
         {
             using (ZipArchive zip = ZipFile.OpenRead(src))
             {
-                List<string> pages = new List<string>();
+                List<ZipArchiveEntry> pages = new List<ZipArchiveEntry>();
                 foreach (ZipArchiveEntry entry in zip.Entries)
                 {
                     string ext = Path.GetExtension(entry.Name).ToLowerInvariant();
                     if (ext == ".html" || ext == ".htm")
                     {
-                        pages.Add(entry.FullName);
+                        pages.Add(entry);
                     }
                 }
                 // A page inside another page's "_files" folder is one of its attachments.
-                pages.RemoveAll(page => pages.Exists(other => page.StartsWith(FilesFolder(other))));
+                pages.RemoveAll(page => pages.Exists(other => page.FullName.StartsWith(FilesFolder(other))));
 
                 Directory.CreateDirectory(temp);
                 XmlDocument doc = new XmlDocument();
                 XmlElement root = doc.CreateElement("CyberArticleImportFiles");
                 doc.AppendChild(root);
-                foreach (string page in pages)
+                foreach (ZipArchiveEntry entry in pages)
                 {
-                    ZipArchiveEntry entry = zip.GetEntry(page);
-                    string folders = page.Substring(0, page.Length - entry.Name.Length).TrimEnd('/');
+                    string folders = entry.FullName.Substring(0, entry.FullName.Length - entry.Name.Length).TrimEnd('/');
+                    string attachments = FilesFolder(entry);
                     string date = entry.LastWriteTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                     XmlElement file = doc.CreateElement("File");
                     file.SetAttribute("Title", Path.GetFileNameWithoutExtension(entry.Name));
@@ -78,7 +78,7 @@ namespace MyBase2Html
                     file.SetAttribute("DateModified", date);
                     foreach (ZipArchiveEntry attachment in zip.Entries)
                     {
-                        if (attachment.FullName.StartsWith(FilesFolder(page)) && attachment.Name.Length > 0)
+                        if (attachment.FullName.StartsWith(attachments) && attachment.Name.Length > 0)
                         {
                             XmlElement element = doc.CreateElement("Attachment");
                             element.SetAttribute("File", Extract(attachment, temp));
@@ -91,9 +91,10 @@ namespace MyBase2Html
             }
         }
 
-        static string FilesFolder(string page)
+        static string FilesFolder(ZipArchiveEntry page)
         {
-            return page.Substring(0, page.Length - Path.GetExtension(page).Length) + "_files/";
+            string name = page.FullName;
+            return name.Substring(0, name.Length - Path.GetExtension(name).Length) + "_files/";
         }
 
         static string Extract(ZipArchiveEntry entry, string temp)
