@@ -74,7 +74,7 @@ namespace x2xbook.Tests
             }
         }
 
-        /// <summary>Writes a page into the folder and returns its path.</summary>
+        /// <summary>Writes a file into the test's folder and returns its path.</summary>
         protected string WriteFile(string name, string text)
         {
             string file = Path.Combine(dir, name);
