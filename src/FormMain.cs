@@ -1195,12 +1195,11 @@ namespace x2xbook
                 // does not read a backslash in them as an escape.
                 string arguments =  "/src=\"" + this.tbNyfPath.Text + "\" /temp=\"" + this.tbTempDir.Text + "\" /word=" + (this.chkWord.Checked ? "1":"0") + " /msgwnd=" + selfHandle.ToString();
                 cmdwnd.AddLog( arguments );
-                // The timer is enabled before Start, but ticks only run on this UI thread after
-                // the handler returns, so p has already started by the first HasExited check.
-                this.timerRunning.Enabled = true ;
                 this.p.StartInfo.FileName = path;
                 this.p.StartInfo.Arguments = arguments;
                 this.p.Start();
+                // The timer polls only once p has started; a failed start leaves it off.
+                this.timerRunning.Enabled = true ;
             }
             catch( Exception ex)
             {
@@ -1211,9 +1210,6 @@ namespace x2xbook
 
         private void timerRunning_Tick(object sender, System.EventArgs e)
         {
-            // HasExited throws InvalidOperationException if the process never started; Start is
-            // the last call in its try block, so a failed start leaves the timer running and each
-            // tick throws.
             if (p.HasExited)
             {
                 // finish convert
@@ -1229,7 +1225,15 @@ namespace x2xbook
                     }
                     else
                     {
-                        StartBuildTree();
+                        // A broken listing is only logged, so the form is still given back.
+                        try
+                        {
+                            StartBuildTree();
+                        }
+                        catch (Exception ex)
+                        {
+                            cmdwnd.AddLog(ex.Message);
+                        }
                     }
                     cmdwnd.UnLock();
                 }
@@ -1240,8 +1244,8 @@ namespace x2xbook
 
         /// <summary>
         /// Rebuilds the tree from the helper's result.xml, checks every node, and re-evaluates
-        /// whether Start can be enabled; doc.Load throws on malformed XML and nothing here catches
-        /// it.
+        /// whether Start can be enabled; doc.Load throws on malformed XML, and the timer's tick
+        /// logs it.
         /// </summary>
         private void StartBuildTree()
         {

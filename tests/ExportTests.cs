@@ -10,11 +10,17 @@ namespace x2xbook.Tests
     [TestFixture]
     public class ExportTests : FormMainFixture
     {
-        private void Export(string source)
+        /// <summary>Exports as the user does; a listing given here stands in for one the helper wrote.</summary>
+        private void Export(string source, string listing = null)
         {
             Get<TextBox>("tbNyfPath").Text = source;
             Get<TextBox>("tbTempDir").Text = dir + "\\temp";
             Click("btnConvert2Dir_Click");
+            if (listing != null)
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "temp"));
+                File.WriteAllText(Path.Combine(dir, "temp", "result.xml"), listing);
+            }
             DateTime limit = DateTime.Now.AddSeconds(60);
             while (!form.Enabled && DateTime.Now < limit)
             {
@@ -72,6 +78,33 @@ namespace x2xbook.Tests
             Assert.AreEqual(1, Tree.Nodes.Count);
             Assert.AreEqual("kept", Tree.Nodes[0].Text);
             Assert.AreEqual(Res("strMsgErrorQuery"), LogWindow.Items[LogWindow.Items.Count - 1]);
+        }
+
+        [Test]
+        public void BrokenListingLeavesTheTreeLogsTheErrorAndStopsPolling()
+        {
+            Tree.Nodes.Add("kept");
+            Export(Path.Combine(dir, "missing.nyf"), "<CyberArticleImportFiles><File");
+
+            Assert.AreEqual("kept", Tree.Nodes[0].Text);
+            Assert.AreEqual(Res("strMsgDoneQuery"), LogWindow.Items[LogWindow.Items.Count - 2]);
+            Assert.IsFalse(Get<System.Windows.Forms.Timer>("timerRunning").Enabled);
+        }
+
+        [Test]
+        public void WithoutTheHelperExportLogsTheErrorAndStopsPolling()
+        {
+            string helper = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "MyBase2Html.exe");
+            File.Move(helper, helper + ".away");
+            try
+            {
+                Export(Path.Combine(dir, "notes.nyf"));
+            }
+            finally
+            {
+                File.Move(helper + ".away", helper);
+            }
+            Assert.IsFalse(Get<System.Windows.Forms.Timer>("timerRunning").Enabled);
         }
     }
 }
