@@ -948,6 +948,9 @@ namespace x2xbook
                 return ;
             }
 
+            // The form stays disabled through the import, so no click that DoEvents lets in can
+            // start it again or close the form under it.
+            this.Enabled = false ;
             int n = CountAllNodes(this.treeViewData.Nodes);
             this.progressBarConver.Maximum = n;
             this.progressBarConver.Value = 0;
@@ -986,6 +989,7 @@ namespace x2xbook
             {
                 AddLog(ex.Message);
             }
+            this.Enabled = true ;
         }
         /// <summary>
         /// 添加日誌信息
@@ -1070,8 +1074,8 @@ namespace x2xbook
             }
             AddLog(msg);
             this.progressBarConver.Increment(1);
-            // DoEvents repaints the log and progress bar during the long import, but it also lets
-            // the form's buttons handle clicks while the import is still running.
+            // DoEvents repaints the log and progress bar during the long import; the form is
+            // disabled meanwhile, so its buttons take no clicks.
             Application.DoEvents(); 
             if ( data.Type.Equals("folder"))
             {

@@ -32,10 +32,9 @@ namespace x2xbook.Tests
             }
         }
 
-        [Test]
-        public void StartWritesTheCheckedPagesIntoTheBook()
+        /// <summary>Clicks Start, and answers No to each question it asks.</summary>
+        private void ClickStartAnsweringNo()
         {
-            PrepareBook();
             Timer answerNo = new Timer();
             answerNo.Tick += delegate
             {
@@ -50,6 +49,13 @@ namespace x2xbook.Tests
             answerNo.Start();
             Click("btnStart_Click");
             answerNo.Dispose();
+        }
+
+        [Test]
+        public void StartWritesTheCheckedPagesIntoTheBook()
+        {
+            PrepareBook();
+            ClickStartAnsweringNo();
 
             Assert.AreEqual(Res("strMsgConvertOk"), LastLog);
             using (ZipArchive zip = ZipFile.OpenRead(book))
@@ -67,6 +73,26 @@ namespace x2xbook.Tests
                 Assert.AreEqual("<p>top</p>", Read(zip, top.GetAttribute("Page")));
                 Assert.IsNull(doc.SelectSingleNode("//Article[@Title='Skipped']"));
             }
+        }
+
+        [Test]
+        public void CloseClickedDuringTheImportDoesNotCloseTheForm()
+        {
+            PrepareBook();
+            Timer close = new Timer();
+            close.Interval = 1;
+            close.Tick += delegate
+            {
+                close.Dispose();
+                Get<Button>("btnClose").PerformClick();
+            };
+            close.Start();
+            System.Threading.Thread.Sleep(50);
+            ClickStartAnsweringNo();
+
+            Assert.IsFalse(form.IsDisposed);
+            Assert.AreEqual(Res("strMsgConvertOk"), LastLog);
+            Assert.IsTrue(form.Enabled);
         }
 
         [Test]
