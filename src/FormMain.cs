@@ -968,15 +968,20 @@ namespace x2xbook
                 string gid = bookcol.get_GUID(gindex);
                 CABook objBook =new CABook();
                 objBook.Open(gid);
-                objBook.Name = this.tbBookTitle.Text ;
+                // Once open, the book is closed even when Name or ProcessTree throws; the
+                // exception is then only logged.
+                try
+                {
+                    objBook.Name = this.tbBookTitle.Text ;
 
-                CANode rootNode = (CANode)objBook.RootNode;
+                    CANode rootNode = (CANode)objBook.RootNode;
 
-                // The book is closed only when the whole tree is processed; an exception from
-                // Open, Name or ProcessTree skips Close and is only logged.
-                ProcessTree(objBook, rootNode, this.treeViewData.Nodes);
-
-                objBook.Close();
+                    ProcessTree(objBook, rootNode, this.treeViewData.Nodes);
+                }
+                finally
+                {
+                    objBook.Close();
+                }
                 AddLog(LocRM.GetString("strMsgConvertOk"));
 
                 DialogResult result = MessageBox.Show(LocRM.GetString("strMsgQueryOpenCa"),LocRM.GetString("strMsgQueryOpenCaTitle"),MessageBoxButtons.YesNo,MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
