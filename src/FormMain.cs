@@ -710,7 +710,7 @@ namespace x2xbook
                     string fmt = "yyyy-MM-dd HH:mm:ss";
                     try
                     {
-                        DateTime t = DateTime.ParseExact( id , fmt , null );
+                        DateTime t = DateTime.ParseExact( id , fmt , System.Globalization.CultureInfo.InvariantCulture );
 
                         d = t;
                     }

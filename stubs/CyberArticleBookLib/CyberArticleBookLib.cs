@@ -5,6 +5,7 @@
 // attachments beside it in N/.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -95,9 +96,9 @@ namespace CyberArticleBookLib
                     string dir = (++articles) + "/";
                     element.SetAttribute("Page", dir + "page.html");
                     element.SetAttribute("Source", child.Source);
-                    element.SetAttribute("DateCreated", child.DateCreated.ToString("yyyy-MM-dd HH:mm:ss"));
-                    element.SetAttribute("DateModified", child.DateModified.ToString("yyyy-MM-dd HH:mm:ss"));
-                    element.SetAttribute("DateAccessed", child.DateAccessed.ToString("yyyy-MM-dd HH:mm:ss"));
+                    element.SetAttribute("DateCreated", child.DateCreated.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+                    element.SetAttribute("DateModified", child.DateModified.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+                    element.SetAttribute("DateAccessed", child.DateAccessed.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
                     using (StreamWriter writer = new StreamWriter(zip.CreateEntry(dir + "page.html").Open(), new UTF8Encoding(false)))
                     {
                         writer.Write(child.Html);
