@@ -87,6 +87,7 @@ namespace x2xbook.Tests
                 Get<Button>("btnClose").PerformClick();
             };
             close.Start();
+            // The timer is then due at the import's first DoEvents.
             System.Threading.Thread.Sleep(50);
             ClickStartAnsweringNo();
 

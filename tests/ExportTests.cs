@@ -92,7 +92,7 @@ namespace x2xbook.Tests
         }
 
         [Test]
-        public void WithoutTheHelperExportLogsTheErrorAndStopsPolling()
+        public void WithoutTheHelperExportGivesTheFormBackAndStopsPolling()
         {
             string helper = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "MyBase2Html.exe");
             File.Move(helper, helper + ".away");
