@@ -700,17 +700,17 @@ namespace x2xbook
         /// 08:05:09"; a null, other-length or unparsable value falls back to the current time, and
         /// only a parse failure is logged.
         /// </summary>
-        private DateTime string2datetime(string id)
+        private DateTime string2datetime(string value)
         {
             DateTime d=System.DateTime.Now;
-            if (id != null )
+            if (value != null )
             {
-                if ( id.Length  == 19 )
+                if ( value.Length  == 19 )
                 {
                     string fmt = "yyyy-MM-dd HH:mm:ss";
                     try
                     {
-                        DateTime t = DateTime.ParseExact( id , fmt , System.Globalization.CultureInfo.InvariantCulture );
+                        DateTime t = DateTime.ParseExact( value , fmt , System.Globalization.CultureInfo.InvariantCulture );
 
                         d = t;
                     }
