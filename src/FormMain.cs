@@ -592,8 +592,7 @@ namespace x2xbook
                                 // Folders are matched on the raw segment, MyBaseID suffix
                                 // included, so two folders with the same display name but
                                 // different IDs stay separate.
-                                string childpath = data.Path;
-                                if (node_dir.Equals( childpath ))
+                                if (node_dir.Equals( data.Path ))
                                 {
                                     tempNode = child;
                                     break;
@@ -710,9 +709,7 @@ namespace x2xbook
                     string fmt = "yyyy-MM-dd HH:mm:ss";
                     try
                     {
-                        DateTime t = DateTime.ParseExact( value , fmt , System.Globalization.CultureInfo.InvariantCulture );
-
-                        d = t;
+                        d = DateTime.ParseExact( value , fmt , System.Globalization.CultureInfo.InvariantCulture );
                     }
                     catch(Exception )
                     {
@@ -886,8 +883,7 @@ namespace x2xbook
                 System.Diagnostics.Process.Start(data.Url);
                 return ;
             }
-            string file = data.Htmlfilepath; 
-            System.Diagnostics.Process.Start("file://" + file);	
+            System.Diagnostics.Process.Start("file://" + data.Htmlfilepath);	
         }
 
         private string getPath(string filename)
@@ -957,7 +953,7 @@ namespace x2xbook
             this.lbLogs.Items.Clear();
             // The localized text is joined with the count before Format, so a brace in the
             // resource string makes Format throw.
-            AddLog(string.Format( LocRM.GetString("strMsgCount")+n.ToString(),new object[0]) );
+            AddLog(string.Format( LocRM.GetString("strMsgCount")+n.ToString()) );
 
             try
             {
@@ -1085,8 +1081,7 @@ namespace x2xbook
             if ( data.Type.Equals("folder"))
             {
                 // 創建虛擬目錄
-                CANode newVirtualFolder = (CANode)objBook.CreateFolder(caNode, data.Title);
-                return newVirtualFolder;
+                return (CANode)objBook.CreateFolder(caNode, data.Title);
             }
             string path = data.Htmlfilepath;
             try 
@@ -1194,10 +1189,9 @@ namespace x2xbook
 
             try
             {
-                IntPtr ptrSelf = cmdwnd.Handle ;
                 // ToInt32 throws OverflowException on a 64-bit process if the handle value exceeds
                 // the int range; that exception is caught below and only logged.
-                int selfHandle = ptrSelf.ToInt32();
+                int selfHandle = cmdwnd.Handle.ToInt32();
                 string path = this.getRootPath() + @"\MyBase2Html.exe";
                 cmdwnd.AddLog( path );
                 // The source and temp paths are quoted, so a space does not split them and Mono
